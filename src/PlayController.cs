@@ -331,7 +331,7 @@ public class PlayController : MonoBehaviour
         // the label unchanged and shows +0 on a win.
         if (buyin == 11)
         {
-            GOBuyin.text = "(Buy-in 11+1)";
+            GOBuyin.text = "(Buy-in 10+1)";
             venty = 20;
         }
         else if (buyin == 33)
