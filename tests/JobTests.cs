@@ -133,6 +133,7 @@ public class JobTests
     public void RewardedVideo_WritesTheRewardAndGoesToMenu()
     {
         string[] s = Run(Play(Shoots(2, "", "u1", "'timeOut':true,'winner':'u2','buyin':{'buyin':11},"), "VideoButton", "PlayVideo", "get rewardedVideo/u1", "get gameOver/u1"));
+        Assert.Contains("GOPanel/GOVenty: -11", s[6]);
         Assert.Contains("videoPanel", s[7]);
         Assert.Contains("popupPanel/message: Thanks for watching this video. | We have rewarded you 11 coins.", s[8]);
         Assert.Contains("scene: Menu", s[8]);
