@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json;
 using System.Threading.Tasks;
-using Firebase.Database;
 using UnityEngine;
 using Node = System.Collections.Generic.SortedDictionary<string, object>;
 
@@ -246,8 +245,8 @@ namespace Firebase.Database
 
     public class DatabaseReference
     {
-        private readonly FirebaseDatabase db;
-        private readonly string path;
+        internal readonly FirebaseDatabase db;
+        internal readonly string path;
 
         internal DatabaseReference(FirebaseDatabase db, string path)
         {
@@ -274,7 +273,7 @@ namespace Firebase.Database
 
         public Task<DataSnapshot> GetValueAsync() => Task.FromResult(new DataSnapshot(FirebaseDatabase.Clone(db.Read(path))));
 
-        public OnDisconnect OnDisconnect() => new OnDisconnect(db, path);
+        public OnDisconnect OnDisconnect() => new OnDisconnect(this);
 
         /// <summary>Fires with the current value after subscribing, then after each change at or under this path.</summary>
         public event EventHandler<ValueChangedEventArgs> ValueChanged
@@ -293,18 +292,16 @@ namespace Firebase.Database
 
     public class OnDisconnect
     {
-        private readonly FirebaseDatabase db;
-        private readonly string path;
+        private readonly DatabaseReference reference;
 
-        internal OnDisconnect(FirebaseDatabase db, string path)
+        internal OnDisconnect(DatabaseReference reference)
         {
-            this.db = db;
-            this.path = path;
+            this.reference = reference;
         }
 
         public Task RemoveValue()
         {
-            db.RemoveOnDisconnect(path);
+            reference.db.RemoveOnDisconnect(reference.path);
             return Task.CompletedTask;
         }
     }
