@@ -20,7 +20,7 @@ namespace UnityEngine
     /// <summary>The player loop, which the host drives: it runs commands and frames through it.</summary>
     public static class Engine
     {
-        public const float FrameTime = 0.05f;
+        private const float FrameTime = 0.05f;
 
         internal static readonly List<GameObject> objects = new List<GameObject>();
         private static readonly List<Routine> routines = new List<Routine>();
