@@ -194,10 +194,6 @@ public static class Program
                 }
             }
         }
-        foreach (Goal goal in root.transform.Descendants().Select(t => t.GetComponent<Goal>()).Where(g => g != null))
-        {
-            goal.GetComponent<Collider2D>().isTrigger = true;
-        }
         root.SetActive(true);
         return root;
     }
@@ -218,6 +214,11 @@ public static class Program
         {
             Assembly engine = typeof(Text).Assembly;
             go.AddComponent(typeof(LalaoManager).Assembly.GetType(c) ?? engine.GetType("UnityEngine." + c) ?? engine.GetType("UnityEngine.UI." + c));
+        }
+        if (go.GetComponent<Goal>() != null)
+        {
+            // A goal is entered, not bumped into.
+            go.GetComponent<Collider2D>().isTrigger = true;
         }
         if (tokens.Count > 0 && tokens.Peek() == "(")
         {

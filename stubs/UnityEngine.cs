@@ -99,14 +99,20 @@ namespace UnityEngine
             MethodInfo m = target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
             if (m != null)
             {
-                try
-                {
-                    m.Invoke(target, args);
-                }
-                catch (Exception e)
-                {
-                    Log(e);
-                }
+                Call(() => m.Invoke(target, args));
+            }
+        }
+
+        /// <summary>Runs a script's callback; an exception is printed, as Unity's console would, and the frame goes on.</summary>
+        internal static void Call(Action callback)
+        {
+            try
+            {
+                callback();
+            }
+            catch (Exception e)
+            {
+                Log(e);
             }
         }
 
@@ -138,8 +144,9 @@ namespace UnityEngine
                 if (owner.destroyed)
                 {
                     routines.Remove(this);
+                    return false;
                 }
-                if (owner.destroyed || frame >= frameCount || Now < until)
+                if (frame >= frameCount || Now < until)
                 {
                     return false;
                 }
@@ -647,14 +654,7 @@ namespace UnityEngine.SceneManagement
             }
             active = new Scene { name = pending };
             pending = null;
-            try
-            {
-                sceneLoaded?.Invoke(active, LoadSceneMode.Single);
-            }
-            catch (Exception e)
-            {
-                Engine.Log(e);
-            }
+            Engine.Call(() => sceneLoaded?.Invoke(active, LoadSceneMode.Single));
             return true;
         }
     }
