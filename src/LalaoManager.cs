@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -101,6 +102,10 @@ public class LalaoManager : MonoBehaviour
     private void Awake()
     {
         MakeSingleton();
+        if (instance != this)
+        {
+            return;
+        }
         InitVars();
         InitializeFirebase();
         InitAdmob();
@@ -155,7 +160,7 @@ public class LalaoManager : MonoBehaviour
 
     private void PresenceValueChanged(object sender, ValueChangedEventArgs args)
     {
-        if (args.Snapshot.Exists)
+        if ((bool)args.Snapshot.Value)
         {
             myUserRef.OnDisconnect().RemoveValue();
             PresenceStatus("online");
@@ -193,6 +198,7 @@ public class LalaoManager : MonoBehaviour
                 FirebaseDatabase.DefaultInstance.GetReference("users/" + userid).GetValueAsync().ContinueWith(task => {
                     if (task.IsFaulted)
                     {
+                        ShowPopupMessage("Error");
                     }
                     else if (task.IsCompleted)
                     {
@@ -203,7 +209,7 @@ public class LalaoManager : MonoBehaviour
                         StartCoroutine(LoadTexture(heroSnapshot.Child("strikerPhoto").Value.ToString(), true, true));
                         StartCoroutine(LoadTexture(heroSnapshot.Child("keeperPhoto").Value.ToString(), true, false));
                     }
-                });
+                }, TaskScheduler.FromCurrentSynchronizationContext());
             }
             else
             {
@@ -360,7 +366,7 @@ public class LalaoManager : MonoBehaviour
                     SceneManager.LoadScene("Matched");
                 }
             }
-        });
+        }, TaskScheduler.FromCurrentSynchronizationContext());
 
     }
 

@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using Firebase;
 using Firebase.Auth;
 using Firebase.Database;
@@ -60,12 +61,16 @@ public class MenuController : MonoBehaviour
     public void GetVenty()
     {
         FirebaseDatabase.DefaultInstance.GetReference("users/" + LalaoManager.instance.userid + "/venty").GetValueAsync().ContinueWith(task => {
-            if (task.IsCompleted)
+            if (task.IsFaulted || task.IsCanceled)
+            {
+                LalaoManager.instance.ShowPopupMessage("Error");
+            }
+            else if (task.IsCompleted && task.Result.Exists)
             {
                 DataSnapshot snapshot = task.Result;
                 venty.text = snapshot.Value.ToString();
             }
-        });
+        }, TaskScheduler.FromCurrentSynchronizationContext());
     }
 
     public void Signout()

@@ -171,6 +171,12 @@ public class PlayController : MonoBehaviour
         }
     }
 
+    private void OnDestroy()
+    {
+        shootRef.ValueChanged -= HandleShootsValue;
+        shootRef.ChildRemoved -= HandleShootsRemoved;
+    }
+
     public void HandleShootsRemoved(object sender, ChildChangedEventArgs args)
     {
         // Both handlers are detached when any child under this player's shoots node is removed, so

@@ -115,12 +115,12 @@ namespace Firebase.Database
 
         public DatabaseReference GetReference(string path) => RootReference.Child(path);
 
-        /// <summary>The connection ends: the OnDisconnect writes are carried out and .info/connected goes.</summary>
+        /// <summary>The connection ends: the OnDisconnect writes are carried out and .info/connected turns false.</summary>
         public void GoOffline()
         {
             onDisconnect.ForEach(path => Write(path, null));
             onDisconnect.Clear();
-            Write(".info/connected", null);
+            Write(".info/connected", false);
         }
 
         internal string PushKey() => "-" + (++pushes).ToString("D8");

@@ -4,6 +4,7 @@
 using System;
 using System.Buffers.Binary;
 using System.Collections;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -12,6 +13,7 @@ using System.Reflection;
 using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Serialization;
+using System.Threading;
 using System.Threading.Tasks;
 using UnityEngine.SceneManagement;
 
@@ -30,7 +32,7 @@ namespace UnityEngine
         /// <summary>Game time in seconds.</summary>
         public static double Now { get; private set; }
 
-        /// <summary>Runs a host action on the main thread, where the scripts' task continuations come back.</summary>
+        /// <summary>Runs a host action on the main thread.</summary>
         public static void Run(Action action) => mainThread.Run(action);
 
         /// <summary>Runs one frame; tells whether anything happened in it besides Update.</summary>
@@ -72,7 +74,7 @@ namespace UnityEngine
         private static List<MonoBehaviour> Behaviours() => objects.SelectMany(o => o.components.OfType<MonoBehaviour>()).ToList();
 
         /// <summary>Queues an action for the main thread; it runs in the next frame.</summary>
-        internal static void Post(Action action) => new Task(action).Start(mainThread);
+        internal static void Post(Action action) => mainThread.Post(_ => action(), null);
 
         internal static void Awake(GameObject go)
         {
@@ -118,7 +120,7 @@ namespace UnityEngine
 
         internal static void Log(Exception e)
         {
-            while ((e is TargetInvocationException || e is AggregateException) && e.InnerException != null)
+            while (e is TargetInvocationException && e.InnerException != null)
             {
                 e = e.InnerException;
             }
@@ -175,44 +177,42 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>The main-thread queue: task continuations and events wait here for the next frame.</summary>
-        private class MainThread : TaskScheduler
+        /// <summary>As Unity's engine calls: off the main thread, or on a destroyed object, they throw.</summary>
+        internal static void Check(Object target, string member)
         {
-            private readonly Queue<Task> queue = new Queue<Task>();
-            private Task current;
+            if (Thread.CurrentThread != mainThread.thread)
+            {
+                throw new UnityException(member + " can only be called from the main thread.");
+            }
+            if (target != null && target.destroyed)
+            {
+                throw new MissingReferenceException("The object of type '" + target.GetType().Name + "' has been destroyed but you are still trying to access it.");
+            }
+        }
+
+        /// <summary>The main thread's synchronization context, as Unity's: what is posted to it runs in the next frame.</summary>
+        private class MainThread : SynchronizationContext
+        {
+            private readonly ConcurrentQueue<Action> queue = new ConcurrentQueue<Action>();
+            public readonly Thread thread = Thread.CurrentThread;
 
             public void Run(Action action)
             {
-                current = new Task(action);
-                current.RunSynchronously(this);
-                Report(current);
+                SetSynchronizationContext(this);
+                Call(action);
             }
 
             public bool Drain()
             {
                 int n = queue.Count;
-                for (int i = 0; i < n; i++)
+                for (int i = 0; i < n && queue.TryDequeue(out Action action); i++)
                 {
-                    Task t = queue.Dequeue();
-                    TryExecuteTask(t);
-                    Report(t);
+                    Call(action);
                 }
                 return n > 0;
             }
 
-            private static void Report(Task t)
-            {
-                if (t.IsFaulted)
-                {
-                    Log(t.Exception);
-                }
-            }
-
-            protected override void QueueTask(Task task) => queue.Enqueue(task);
-
-            protected override bool TryExecuteTaskInline(Task task, bool taskWasPreviouslyQueued) => task == current && TryExecuteTask(task);
-
-            protected override IEnumerable<Task> GetScheduledTasks() => queue;
+            public override void Post(SendOrPostCallback d, object state) => queue.Enqueue(() => d(state));
         }
     }
 
@@ -233,10 +233,10 @@ namespace UnityEngine
                 go.destroyed = true;
                 go.transform.parent = null;
                 Engine.objects.Remove(go);
-                foreach (MonoBehaviour mb in go.components.OfType<MonoBehaviour>())
+                foreach (Component c in go.components)
                 {
-                    mb.destroyed = true;
-                    if (mb.awoken)
+                    c.destroyed = true;
+                    if (c is MonoBehaviour mb && mb.awoken)
                     {
                         Engine.Message(mb, "OnDestroy");
                     }
@@ -297,6 +297,7 @@ namespace UnityEngine
 
         public void SetActive(bool value)
         {
+            Engine.Check(this, "SetActive");
             activeSelf = value;
             Engine.Awake(this);
         }
@@ -326,7 +327,11 @@ namespace UnityEngine
         internal bool awoken;
         internal bool started;
 
-        public void StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
+        public void StartCoroutine(IEnumerator routine)
+        {
+            Engine.Check(this, "StartCoroutine");
+            Engine.StartCoroutine(this, routine);
+        }
     }
 
     public class Transform : Component, IEnumerable
@@ -587,6 +592,20 @@ namespace UnityEngine
         }
     }
 
+    public class UnityException : Exception
+    {
+        public UnityException(string message) : base(message)
+        {
+        }
+    }
+
+    public class MissingReferenceException : Exception
+    {
+        public MissingReferenceException(string message) : base(message)
+        {
+        }
+    }
+
     [AttributeUsage(AttributeTargets.Field)]
     public class SerializeField : Attribute
     {
@@ -602,7 +621,18 @@ namespace UnityEngine.UI
 {
     public class Text : Component
     {
-        public string text = string.Empty;
+        private string value = string.Empty;
+
+        public string text
+        {
+            get => value;
+            set
+            {
+                Engine.Check(this, "set_text");
+                this.value = value;
+            }
+        }
+
         public Color color;
     }
 
@@ -637,7 +667,11 @@ namespace UnityEngine.SceneManagement
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
 
         /// <summary>Takes effect at the next frame.</summary>
-        public static void LoadScene(string sceneName) => pending = sceneName;
+        public static void LoadScene(string sceneName)
+        {
+            Engine.Check(null, "LoadScene");
+            pending = sceneName;
+        }
 
         public static Scene GetActiveScene() => active;
 

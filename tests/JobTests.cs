@@ -70,7 +70,8 @@ public class JobTests
         {
             "set users/u1/status 'Menu:Try again later'", "HidePopupMessage", "get toMenu/u1", "set users/u1/status 'm9'",
             "set users/u1/matches/next " + Match("vsKeeper"), "set users/u1/status 'Matched'",
-            "set users/u1/matches/current " + Match("vsKeeper"), Shoots(0, "", "u1"), "set users/u1/status 'Playing'"
+            "set users/u1/matches/current " + Match("vsKeeper"), Shoots(0, "", "u1"), "set users/u1/status 'Playing'",
+            "set users/u1/status 'None'", Shoots(1, "u1", "u1")
         }).ToArray());
         Assert.Contains("popupPanel/message: Try again later", s[3]);
         Assert.DoesNotContain("popupPanel", s[4]);
@@ -78,6 +79,8 @@ public class JobTests
         Assert.Contains("scene: Waiting", s[6]);
         Assert.Contains("scene: Matched", s[8]);
         Assert.Contains("scene: Play", s[11]);
+        Assert.Contains("scene: Menu", s[13]);
+        Assert.DoesNotContain("Exception", s[13]);
     }
 
     [Fact]
