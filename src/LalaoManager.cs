@@ -396,14 +396,14 @@ public class LalaoManager : MonoBehaviour
         adVideoUnitId = "YOUR_ADMOB_REWARDED_VIDEO_UNIT_ID";
         if (!rewardBasedEventHandlersSet)
         {
-            rewardBasedVideo.OnAdLoaded += HandlRewardBasedVideoLoaded;
+            rewardBasedVideo.OnAdLoaded += HandleRewardBasedVideoLoaded;
             rewardBasedVideo.OnAdFailedToLoad += HandleRewardBasedVideoFailedToLoad;
             rewardBasedVideo.OnAdRewarded += HandleRewardBasedVideoRewarded;
             rewardBasedEventHandlersSet = true;
         }
     }
 
-    private void HandlRewardBasedVideoLoaded(object sender, EventArgs args)
+    private void HandleRewardBasedVideoLoaded(object sender, EventArgs args)
     {
         ShowLoadingVideo(false);
         rewardBasedVideo.Show();
