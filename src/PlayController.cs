@@ -528,33 +528,28 @@ public class PlayController : MonoBehaviour
 
     private void PositionPlayers(bool isStriker)
     {
-        float y;
         if (isStriker)
         {
-            y = -6.0f;
             heroStrikerKapsily.SetActive(true);
             heroKeeperKapsily.SetActive(false);
-            heroStrikerKapsily.transform.position = new Vector3(0.0f, y, 0.0f);
+            heroStrikerKapsily.transform.position = new Vector3(0.0f, -6.0f, 0.0f);
             heroSK.StopMoving();
 
-            y = 9.0f;
             villainKeeperKapsily.SetActive(true);
             villainStrikerKapsily.SetActive(false);
-            villainKeeperKapsily.transform.position = new Vector3(0.0f, y, 0.0f);
+            villainKeeperKapsily.transform.position = new Vector3(0.0f, 9.0f, 0.0f);
             villainKK.StopMoving();
         }
         else
         {
-            y = -9.0f;
             heroStrikerKapsily.SetActive(false);
             heroKeeperKapsily.SetActive(true);
-            heroKeeperKapsily.transform.position = new Vector3(0.0f, y, 0.0f);
+            heroKeeperKapsily.transform.position = new Vector3(0.0f, -9.0f, 0.0f);
             heroKK.StopMoving();
 
-            y = 6.0f;
             villainKeeperKapsily.SetActive(false);
             villainStrikerKapsily.SetActive(true);
-            villainStrikerKapsily.transform.position = new Vector3(0.0f, y, 0.0f);
+            villainStrikerKapsily.transform.position = new Vector3(0.0f, 6.0f, 0.0f);
             villainSK.StopMoving();
         }
         ballGO.transform.position = new Vector3(0.0f, 0.0f, 0.0f);
